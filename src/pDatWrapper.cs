@@ -399,9 +399,8 @@ namespace pDotWrapper
                         //<MeasurementDatabase>C:\pDat\Final_Acceptance_C_ART4_GW83.csv</MeasurementDatabase>
                         string[] tmp1 = item.result.Split('\\');
                         string tmp = tmp1[tmp1.Length-1];
-                        // Cuts at the first '.', so a name with a dotted word such as "0.87" loses
-                        // everything from that dot onward.
-                        int tmpPos = tmp.IndexOf('.');
+                        // Cuts the extension at the last '.', so a dotted word such as "0.87" stays.
+                        int tmpPos = tmp.LastIndexOf('.');
                         if(tmpPos>=0)
                         {
                             tmp = tmp.Substring(0, tmpPos);
@@ -530,12 +529,13 @@ namespace pDotWrapper
         /// </summary>
         private string ParseResultFile(string path)
         {
+            StreamReader sr = null;
             try
             {
                 string slotIndex = "";
                 List<pDotResultInfo> results = new List<pDotResultInfo>();
 
-                StreamReader sr = new StreamReader(path, Encoding.Default);
+                sr = new StreamReader(path, Encoding.Default);
                 String line;
                 string strMetricCFG = "";
                 string strMetricResult = "";
@@ -590,7 +590,7 @@ namespace pDotWrapper
                             results.Add(info);
 
                         }
-                        else if (Regex.IsMatch(tmpLine, @"u.*?Avg\d", RegexOptions.IgnoreCase) || Regex.IsMatch(tmpLine, @"NinetyDeg.xAvg=", RegexOptions.IgnoreCase))
+                        else if (Regex.IsMatch(tmpLine, @"\bu.*?Avg\d", RegexOptions.IgnoreCase) || Regex.IsMatch(tmpLine, @"NinetyDeg.xAvg=", RegexOptions.IgnoreCase))
                         {
                             strMetricCFG = "";
                             if (strMetricResult.Length==0)
@@ -659,6 +659,7 @@ namespace pDotWrapper
                                 info.name = tmp[0].Trim().Replace(" ", "_");
                                 info.result = tmp[1].Trim();
                                 results.Add(info);
+                                strMetricResult = "";
 
                             }
 
@@ -742,6 +743,7 @@ namespace pDotWrapper
                                 info.name = tmp[0].Trim().Replace(" ", "_");
                                 info.result = tmp[1].Trim();
                                 results.Add(info);
+                                strMetricResult = "";
                             }
 
 
@@ -775,8 +777,6 @@ namespace pDotWrapper
 
                     }
                 }
-                // The reader is only closed on success; an exception while parsing leaves the file
-                // handle open until collection, which can block the later File.Move.
                 sr.Close();
 
 
@@ -794,7 +794,10 @@ namespace pDotWrapper
             }
             catch (Exception ex)
             {
-
+                if (sr != null)
+                {
+                    sr.Close();
+                }
                 throw new Exception("ParseResultFile fail, error:"+ex.Message);
                 
             }

@@ -80,6 +80,8 @@ namespace pDotWrapper.Tests
         [InlineData(@"SummaryCsvPath=C:\pDat\P1 00206 73001046-A010_C", "build=00206|buildConfg=73001046-A010|")]
         [InlineData(@"MeasurementDatabase=C:\pDat\Final 00206 73001046-A010 GW512-C.csv",
             "build=00206|buildConfg=73001046-A010 GW512-C|buildConfgInfo=73001046-A010|AssemblyState=GW512-C|")]
+        [InlineData(@"MeasurementDatabase=C:\pDat\Final 00206 73001046-A010 EVT1.5.csv",
+            "build=00206|buildConfg=73001046-A010 EVT1.5|buildConfgInfo=73001046-A010|AssemblyState=EVT1.5|")]
         public void InitContext_gives_SN_Operator_and_the_build_of_each_path_form(string buildLine, string build)
         {
             Assert.Equal("Result=PASS|Msg=OK", Run("SerialNumber=SN123\nOperator=op1\n" + buildLine + "\n"));
@@ -100,10 +102,18 @@ namespace pDotWrapper.Tests
         {
             Run("MeasurementSetup=Red\nRed.v Avg1=0.52\nRed.u Avg1=0.62\n" +
                 "MeasurementSetup=Green\nGreen.u Avg1=0.40\nGreen.v Avg1=0.56\n" +
+                "MeasurementSetup=Blue\nBlue.u Avg1=0.17\nBlue.v Avg1=0.08\n" +
                 "Red.colorgamut=0.60;0.50;0.64;0.50;0.64;0.54;0.60;0.54\n" +
-                "Green.colorgamut=0.10;0.50;0.14;0.50;0.14;0.60;0.10;0.60\n");
+                "Green.colorgamut=0.10;0.50;0.14;0.50;0.14;0.60;0.10;0.60\n" +
+                "Blue.colorgamut=0.15;0.05;0.20;0.05;0.20;0.10;0.15;0.10\n");
             Assert.Equal("Result=PASS|Msg=OK", Call("FUNCTION=Result|SLOTNUM=1|ITEM=Red.colorgamut"));
             Assert.Equal("Result=FAIL|Msg=OK", Call("FUNCTION=Result|SLOTNUM=1|ITEM=Green.colorgamut"));
+            Assert.Equal("Result=PASS|Msg=OK", Call("FUNCTION=Result|SLOTNUM=1|ITEM=Blue.colorgamut"));
+
+            // A second pair in the same setup is paired on its own, not with the first pair's value.
+            Run("MeasurementSetup=Red\nRed.u Avg1=0.62\nRed.v Avg1=0.52\nRed.u Avg2=0.10\nRed.v Avg2=0.52\n" +
+                "Red.colorgamut=0.60;0.50;0.64;0.50;0.64;0.54;0.60;0.54\n");
+            Assert.Contains("|Red.u_Avg2=0.10|Red.colorgamut=FAIL|", Call("FUNCTION=ResultAll|SLOTNUM=1"));
 
             Assert.StartsWith("Result=FAIL|Msg=pDotWaitForTestDone fail",
                 Run("Red.u Avg1=0.62\nRed.v Avg1=0.52\nRed.colorgamut=0.60;0.50;0.64;0.50;0.64;0.54\n"));
