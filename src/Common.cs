@@ -7,7 +7,7 @@ namespace pDotWrapper
     {
       
         /// <summary>
-        /// Highest slot number GetSoltNumber accepts; slot numbers run from 1 to this value
+        /// Highest slot number GetSlotNumber accepts; slot numbers run from 1 to this value
         /// inclusive.
         /// </summary>
         public const int MAX_SLOT_NUM = 32;
@@ -44,7 +44,7 @@ namespace pDotWrapper
         /// only the text before its second '='. Example: "SLOTNUM=2|FUNCTION=Start" with key
         /// "function" gives "Start".
         /// </summary>
-        public static string GetParamterByKey(string strParams,string key)
+        public static string GetParameterByKey(string strParams,string key)
         {
             string result = "";
             string[] strParas = strParams.Split('|');
@@ -75,7 +75,7 @@ namespace pDotWrapper
         /// text itself is never checked. Strings shorter than five characters, non-numeric tails
         /// and numbers outside 1..MAX_SLOT_NUM all throw.
         /// </summary>
-        public static int GetSoltNumber(string strSlot)
+        public static int GetSlotNumber(string strSlot)
         {
             try
             {

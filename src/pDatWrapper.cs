@@ -63,17 +63,17 @@ namespace pDotWrapper
 
                 string detailResult;
                  result="";
-                string strSlot = Common.GetParamterByKey(paramsIn, "SLOTNAME");
-                string function = Common.GetParamterByKey(paramsIn, "FUNCTION");
+                string strSlot = Common.GetParameterByKey(paramsIn, "SLOTNAME");
+                string function = Common.GetParameterByKey(paramsIn, "FUNCTION");
                 // int.Parse throws when SLOTNUM is missing; the catch below then reports FAIL for
                 // every function, including Start.
-                if(int.Parse(Common.GetParamterByKey(paramsIn, "SLOTNUM"))==1)
+                if(int.Parse(Common.GetParameterByKey(paramsIn, "SLOTNUM"))==1)
                 {
                     this.mSlotIndex = 0;
                 }
                 else
                 {
-                    this.mSlotIndex = Common.GetSoltNumber(strSlot);
+                    this.mSlotIndex = Common.GetSlotNumber(strSlot);
                 }
 
                 string funM = function.Trim().ToLower();
@@ -97,7 +97,7 @@ namespace pDotWrapper
                         break;
                     case "result":
                         cmd = FunctionType.Result;
-                        string szItem = Common.GetParamterByKey(paramsIn, "ITEM");
+                        string szItem = Common.GetParameterByKey(paramsIn, "ITEM");
                         detailResult = pDotResult(szItem.Trim());
                         result = string.Format("Result={0}|Msg=OK", detailResult);//result=detailresult
                         break;
@@ -176,7 +176,7 @@ namespace pDotWrapper
                 if (mInitialApp==false)//initial log path and backup log path,erase all file in log dir
                 {
                     int sltNum = 0;
-                    if (int.TryParse(Common.GetParamterByKey(paramsIn, "SLOTNUM"), out sltNum))
+                    if (int.TryParse(Common.GetParameterByKey(paramsIn, "SLOTNUM"), out sltNum))
                     {//online station result use
                         mSlotNumber = sltNum;
                     }
@@ -184,7 +184,7 @@ namespace pDotWrapper
                     {
                         throw new Exception("Pdat start: slotNum pamameter is Invalid!");
                     }
-                    mLogPath = Common.GetParamterByKey(paramsIn, "LOGPATH");
+                    mLogPath = Common.GetParameterByKey(paramsIn, "LOGPATH");
               
                     if(!Directory.Exists(mLogPath))
                     {
@@ -613,7 +613,7 @@ namespace pDotWrapper
                                     // as a regex against the limit names.
                                     info.name = tmp1[0] + "." + Common.mColorGamut;
 
-                                if (Judge1PointInQuadangle(info.name, p, ref limitsStr))//check colorgamut
+                                if (Judge1PointInQuadrangle(info.name, p, ref limitsStr))//check colorgamut
                                 {
                                     info.result = "PASS";
                                 }
@@ -683,7 +683,7 @@ namespace pDotWrapper
                                 p.x = double.Parse(strMetricResult);
                                 info.name= tmp1[0] + "." + Common.mColorGamut;
 
-                                if (Judge1PointInQuadangle(info.name,p, ref limitsStr))
+                                if (Judge1PointInQuadrangle(info.name,p, ref limitsStr))
                                 {
                                     info.result = "PASS";
                                 }
@@ -808,7 +808,7 @@ namespace pDotWrapper
         /// in list order, and treats each one as a corner point (lsl as x, usl as y). No corners
         /// means pass. Fewer than 4 corners throws. Only the first 4 are used.
         /// </summary>
-        private bool Judge1PointInQuadangle(string name, Point p, ref string strLimits)//limits seq: min max
+        private bool Judge1PointInQuadrangle(string name, Point p, ref string strLimits)//limits seq: min max
         {
             try
             {
