@@ -26,7 +26,7 @@ namespace pDotWrapper
         public const string mMeasurementSetup = "measurementsetup";
 
         //Result keywords
-        public const string mSlotIndex = "positionid";
+        public const string mSlotIndexFlag = "positionid";
         public const string mSNFlag = "SerialNumber";
         public const string mOpFlag = "Operator";
 
@@ -105,7 +105,7 @@ namespace pDotWrapper
         /// /////////////////////specialItemsMapping machining start/////////////////////////
         /// </summary>
         // create the dictionary object and initialize the key value pairs 
-        public static Dictionary<string, string> strSpecialItemsMapping = new Dictionary<string, string>()
+        public static Dictionary<string, string> mSpecialItemsMapping = new Dictionary<string, string>()
         {
             { "l (cd/m^2)","Luminance"},
             { "l min (cd/m^2)","Min_Luminance"},

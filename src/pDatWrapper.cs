@@ -340,24 +340,24 @@ namespace pDotWrapper
                         {
                             //build = SDP_#20181225.32_OSR_Sustaining
                             //buildConfg = 73001046-A010 C
-                            string[] item2_1 = tmp[0].Split(' ');
+                            string[] words = tmp[0].Split(' ');
                             // Removes the empty entries that runs of spaces produce, so the word
                             // positions stay fixed.
-                            item2_1 = item2_1.Where(s => !string.IsNullOrEmpty(s)).ToArray();
-                            if (item2_1.Length > 2)
+                            words = words.Where(s => !string.IsNullOrEmpty(s)).ToArray();
+                            if (words.Length > 2)
                             {
-                                result += string.Format("build={0}|", item2_1[1]);
+                                result += string.Format("build={0}|", words[1]);
                                 // j > 0 keeps the text unchanged when the only '_' is at the
                                 // start; for example "A_B_C" gives "A_B".
-                                int j = item2_1[2].LastIndexOf("_");
+                                int j = words[2].LastIndexOf("_");
                                 string strConf;
                                 if (j > 0)
                                 {
-                                    strConf = item2_1[2].Substring(0, j);
+                                    strConf = words[2].Substring(0, j);
                                 }
                                 else
                                 {
-                                    strConf = item2_1[2];
+                                    strConf = words[2];
                                 }
                                 result += string.Format("buildConfg={0}|", strConf);
                                 bBuildFlag = true;
@@ -374,20 +374,20 @@ namespace pDotWrapper
                         {
                             //build = SDP_#20181225.32_OSR_Sustaining
                             //buildConfg = 73001046-A010 C
-                            string[] item2_1 = tmp.Split(' ');
-                            item2_1 = item2_1.Where(s => !string.IsNullOrEmpty(s)).ToArray();
-                            if (item2_1.Length > 2)
+                            string[] words = tmp.Split(' ');
+                            words = words.Where(s => !string.IsNullOrEmpty(s)).ToArray();
+                            if (words.Length > 2)
                             {
-                                result += string.Format("build={0}|", item2_1[1]);
-                                int j = item2_1[2].LastIndexOf("_");
+                                result += string.Format("build={0}|", words[1]);
+                                int j = words[2].LastIndexOf("_");
                                 string strConf;
                                 if (j > 0)
                                 {
-                                    strConf = item2_1[2].Substring(0, j);
+                                    strConf = words[2].Substring(0, j);
                                 }
                                 else
                                 {
-                                    strConf = item2_1[2];
+                                    strConf = words[2];
                                 }
                                 result += string.Format("buildConfg={0}|", strConf);
                                 bBuildFlag = true;
@@ -409,20 +409,20 @@ namespace pDotWrapper
                         {
                             //build = SDP_00206
                             //buildConfg = 73001046-A010   GW512-C 0.87
-                            string[] item2_1 = tmp.Split(' ');
-                            item2_1 = item2_1.Where(s => !string.IsNullOrEmpty(s)).ToArray();//remove null string
-                            if (item2_1.Length > 2)
+                            string[] words = tmp.Split(' ');
+                            words = words.Where(s => !string.IsNullOrEmpty(s)).ToArray();//remove null string
+                            if (words.Length > 2)
                             {
-                                result += string.Format("build={0}|", item2_1[1]);// item2_1[1]:00206
+                                result += string.Format("build={0}|", words[1]);// words[1]:00206
                                 //buildConfg
-                                if (item2_1.Length>3)// 73001046-A010  GW512-C 0.87
+                                if (words.Length>3)// 73001046-A010  GW512-C 0.87
                                 {
-                                    result += string.Format("buildConfg={0}|",item2_1[2].Trim()+" "+item2_1[3].Trim());
-                                    result += string.Format("buildConfgInfo={0}|AssemblyState={1}|", item2_1[2].Trim(), item2_1[3].Trim());
+                                    result += string.Format("buildConfg={0}|",words[2].Trim()+" "+words[3].Trim());
+                                    result += string.Format("buildConfgInfo={0}|AssemblyState={1}|", words[2].Trim(), words[3].Trim());
                                 }
                                 else// 73001046-A010
                                 {
-                                    result += string.Format("buildConfg={0}|", item2_1[2].Trim());
+                                    result += string.Format("buildConfg={0}|", words[2].Trim());
                                 }
                                 
                                 bBuildFlag = true;
@@ -446,7 +446,7 @@ namespace pDotWrapper
         /// regex, or "" when nothing matches. Because it is a regex, "." in ITEM matches any
         /// character, and a short ITEM can match a longer name listed earlier.
         /// </summary>
-        private string pDotResult(string paramsIn) //paramsIn sample: MaxLv Pan slot0
+        private string pDotResult(string itemName) //itemName sample: MaxLv Pan slot0
         {
             try
             {
@@ -457,7 +457,7 @@ namespace pDotWrapper
                 var results = mResultSlots[strSlot];
                 foreach (var item in results)
                 {
-                    if (Regex.IsMatch(item.name, paramsIn, RegexOptions.IgnoreCase))
+                    if (Regex.IsMatch(item.name, itemName, RegexOptions.IgnoreCase))
                     {
                         result = item.result;
                         break;
@@ -502,9 +502,9 @@ namespace pDotWrapper
         {
             try
             {
-                if (Common.strSpecialItemsMapping.ContainsKey(src.ToLower()))
+                if (Common.mSpecialItemsMapping.ContainsKey(src.ToLower()))
                 {
-                    ret = Common.strSpecialItemsMapping[src.ToLower()];
+                    ret = Common.mSpecialItemsMapping[src.ToLower()];
                     return true;
                 }
                 else
@@ -762,7 +762,7 @@ namespace pDotWrapper
                             info.result = tmp[1].Trim();
                             results.Add(info);
                         }
-                        else if (Regex.IsMatch(tmpLine, Common.mSlotIndex, RegexOptions.IgnoreCase))
+                        else if (Regex.IsMatch(tmpLine, Common.mSlotIndexFlag, RegexOptions.IgnoreCase))
                         {
                             strMetricCFG = "";
                             slotIndex = "slot" + tmp[1].Trim();
@@ -888,7 +888,7 @@ namespace pDotWrapper
         /// Exact name match, ignoring case and surrounding spaces. Returns the index and a copy of
         /// the struct; callers must write the copy back for a change to stick.
         /// </summary>
-        private int findCurrentLimitItem(string testName, ref pDotLimitInfo loginfo)//find in list
+        private int findCurrentLimitItem(string testName, ref pDotLimitInfo limitInfo)//find in list
         {
             try
             {
@@ -896,7 +896,7 @@ namespace pDotWrapper
                 {
                     if (mLimitsInfos[i].name.Trim().ToLower() == testName.Trim().ToLower())
                     {
-                        loginfo = mLimitsInfos[i];
+                        limitInfo = mLimitsInfos[i];
                         return i;
                     }
                 }
@@ -1018,48 +1018,48 @@ namespace pDotWrapper
                             string[] p = tmp[0].Trim().Split('.');
                             if (p.Length != 0)
                             {
-                                pDotLimitInfo loginfo = new pDotLimitInfo();
+                                pDotLimitInfo limitInfo = new pDotLimitInfo();
                                 string res = p[p.Length - 1];//MIN or MAX
                                 if (res.Trim().ToLower() == "min")
                                 {
-                                    pDotLimitInfo findloginfo = new pDotLimitInfo();
+                                    pDotLimitInfo foundLimitInfo = new pDotLimitInfo();
                                     // Drops the ".min" suffix. If ".max" came first the entry
                                     // already exists and is updated in place; otherwise a new
                                     // entry is added with an empty usl.
                                     string findName = tmp[0].Substring(0, tmp[0].LastIndexOf('.')).Trim();//Max.Y
 
-                                    int findIndex = findCurrentLimitItem(findName, ref findloginfo);
+                                    int findIndex = findCurrentLimitItem(findName, ref foundLimitInfo);
                                     if (findIndex == -1)
                                     {
-                                        loginfo.name = findName;
-                                        loginfo.lsl = tmp[1].Trim();
-                                        loginfo.usl = "";
-                                        mLimitsInfos.Add(loginfo);
+                                        limitInfo.name = findName;
+                                        limitInfo.lsl = tmp[1].Trim();
+                                        limitInfo.usl = "";
+                                        mLimitsInfos.Add(limitInfo);
                                     }
                                     else
                                     {
-                                        findloginfo.lsl = tmp[1].Trim();
-                                        mLimitsInfos[findIndex] = findloginfo;
+                                        foundLimitInfo.lsl = tmp[1].Trim();
+                                        mLimitsInfos[findIndex] = foundLimitInfo;
                                     }
                                 }
                                 else if (res.Trim().ToLower() == "max")
                                 {
-                                    pDotLimitInfo findloginfo = new pDotLimitInfo();
+                                    pDotLimitInfo foundLimitInfo = new pDotLimitInfo();
                                     string findName = tmp[0].Substring(0, tmp[0].LastIndexOf('.')).Trim();
 
-                                    int findIndex = findCurrentLimitItem(findName, ref findloginfo);
+                                    int findIndex = findCurrentLimitItem(findName, ref foundLimitInfo);
                                     if (findIndex == -1)
                                     {
-                                        loginfo.name = findName;
-                                        loginfo.usl = tmp[1].Trim();
-                                        loginfo.lsl = "";
-                                        mLimitsInfos.Add(loginfo);
+                                        limitInfo.name = findName;
+                                        limitInfo.usl = tmp[1].Trim();
+                                        limitInfo.lsl = "";
+                                        mLimitsInfos.Add(limitInfo);
                                     }
                                     else
                                     {
-                                        findloginfo.usl = tmp[1].Trim();
+                                        foundLimitInfo.usl = tmp[1].Trim();
 
-                                        mLimitsInfos[findIndex] = findloginfo;
+                                        mLimitsInfos[findIndex] = foundLimitInfo;
                                     }
                                 }
                             }
