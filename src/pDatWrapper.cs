@@ -82,8 +82,7 @@ namespace pDotWrapper
                     case "start":
                         cmd = FunctionType.Start;
                         pDotStart(paramsIn);
-                        string v = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
-                        result = string.Format("Result=PASS|Msg=OK, dll version: " + v + ";");//begin to start task
+                        result = "Result=PASS|Msg=OK, dll version: " + Assembly.GetExecutingAssembly().GetName().Version + ";";//begin to start task
                         break;
                     case "waitforrundone":
                         cmd = FunctionType.WaitForRunDone;
@@ -123,13 +122,11 @@ namespace pDotWrapper
                 // miss does not mark the test plan as failed while the message is still kept.
                 if (cmd == FunctionType.Result)//keep the returning,not write 'fail' in testplan,but record in log
                 {
-                    string m = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
-                    result = string.Format("Result=|Msg={0}|Append={1}", e.Message, "dll version: " + m + " Params: " + paramsIn + "; ");
+                    result = string.Format("Result=|Msg={0}|Append={1}", e.Message, "dll version: " + Assembly.GetExecutingAssembly().GetName().Version + " Params: " + paramsIn + "; ");
                 }
                 else
                 {
-                    string n = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
-                    result = string.Format("Result=FAIL|Msg={0}|Append={1}", e.Message, "dll version: " + n + " Params: " + paramsIn + "; ");
+                    result = string.Format("Result=FAIL|Msg={0}|Append={1}", e.Message, "dll version: " + Assembly.GetExecutingAssembly().GetName().Version + " Params: " + paramsIn + "; ");
                 }
 
             }
@@ -578,7 +575,7 @@ namespace pDotWrapper
                             info.result = tmp[1].Trim();
                             results.Add(info);
                         }
-                        else if (Regex.IsMatch(tmp[0].Trim(), "measurementsetup", RegexOptions.IgnoreCase) || Regex.IsMatch(tmp[0].Trim(), "NinetyDeg.config", RegexOptions.IgnoreCase))
+                        else if (Regex.IsMatch(tmp[0].Trim(), Common.mMeasurementSetup, RegexOptions.IgnoreCase) || Regex.IsMatch(tmp[0].Trim(), "NinetyDeg.config", RegexOptions.IgnoreCase))
                         {
                             // A measurementsetup line discards a half-read u/v pair, so the
                             // coordinates of the next setup are never paired with those of the
