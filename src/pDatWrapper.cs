@@ -774,7 +774,6 @@ namespace pDotWrapper
 
                     }
                 }
-                sr.Close();
 
 
                 if (slotIndex.Length == 0)
@@ -791,12 +790,15 @@ namespace pDotWrapper
             }
             catch (Exception ex)
             {
+                throw new Exception("ParseResultFile fail, error:"+ex.Message);
+                
+            }
+            finally
+            {
                 if (sr != null)
                 {
                     sr.Close();
                 }
-                throw new Exception("ParseResultFile fail, error:"+ex.Message);
-                
             }
             
         }
